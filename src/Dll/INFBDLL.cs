@@ -127,4 +127,17 @@ public interface INFBDLL
     /// </summary>
     [DispId(7)]
     bool ValidarCNPJ(string CNPJ);
+
+    [DispId(8)]
+    bool BuscarNFSeChave(
+        int tpAmb,
+        string certificado,
+        string chNFSe,
+        out string xmlNFSe,
+        out string msgResultado,
+        out int cStat,
+        string proxy,
+        string usuarioProxy,
+        string senhaProxy
+    );
 }

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using NFBLibrary.Eventos;
 using NFBLibrary.Servico;
 using NFBLibrary.Util;
-using NFBLibrary.Util.CodigosErrosSucesso;
+using static NFBLibrary.Util.CodigosErrosSucesso;
 
 namespace NFBLibrary.Dll
 {
@@ -166,6 +166,26 @@ namespace NFBLibrary.Dll
         {
             // Delegates to TrataDados.ValidarCNPJ with no network call and no licence check.
             return TrataDados.ValidarCNPJ(CNPJ);
+        }
+
+        /// <summary>
+        /// Busca uma NFS-e pela sua chave de acesso
+        /// </summary>
+        /// <param name="tpAmb">tipo do ambiente 1=Prod; 2=Homolog</param>
+        /// <param name="certificado">Serie do certificado A1</param>
+        /// <param name="chNFSe">Chave da NFS-e com 50 posições</param>
+        /// <param name="xmlNFSe">Retorna o XML da NFS-e localizada</param>
+        /// <param name="msgResultado">Mensagem com o resultado do processo</param>
+        /// <param name="cStat">Status http do retorno ou codigo de erro</param>
+        /// <param name="proxy">Endereco do proxy caso use</param>
+        /// <param name="usuarioProxy">Usuario do proxy</param>
+        /// <param name="senhaProxy">Senha do proxy</param>
+        /// <returns>Retorna True ou false informando o sucesso ou algum erro do processo</returns>
+        public bool BuscarNFSeChave(int tpAmb, string certificado, string chNFSe, out string xmlNFSe, out string msgResultado, out int cStat,
+            string proxy, string usuarioProxy, string senhaProxy)
+        {
+            BuscaNFSeChave buscaNFSeChave = new BuscaNFSeChave();
+            return buscaNFSeChave.BuscarNFSeChave(tpAmb, certificado, chNFSe, out xmlNFSe, out msgResultado, out cStat, proxy, usuarioProxy, senhaProxy);
         }
     }
 }

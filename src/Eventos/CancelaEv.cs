@@ -2,7 +2,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using NFBLibrary.Requisicao;
 using NFBLibrary.Util;
-using NFBLibrary.Util.CodigosErrosSucesso;
+using static NFBLibrary.Util.CodigosErrosSucesso;
 
 namespace NFBLibrary.Eventos
 {

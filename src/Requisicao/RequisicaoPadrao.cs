@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using NFBLibrary.Util;
-using NFBLibrary.Util.CodigosErrosSucesso;
+using static NFBLibrary.Util.CodigosErrosSucesso;
 using Newtonsoft.Json;
 
 namespace NFBLibrary.Requisicao

@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using Garlerex.Util;
 using NFBLibrary.Requisicao;
 using NFBLibrary.Util;
-using NFBLibrary.Util.CodigosErrosSucesso;
+using static NFBLibrary.Util.CodigosErrosSucesso;
 
 namespace NFBLibrary.Servico
 {

@@ -26,5 +26,27 @@ namespace NFBLibrary.Util
             ErroWebServiceNaoRespondeu = -104,
             RequisicaoProcessadaPeloWS = -101
         }
+
+        [System.Runtime.InteropServices.ComVisible(false)]
+        public static class CodigoRetAPI
+        {
+            public const int ParamInvalido = (int)CodigoErrosSucesso.ErroParametroInvalido;
+            public const int ErroExceptions = (int)CodigoErrosSucesso.ErroDesconhecido;
+        }
+
+        [System.Runtime.InteropServices.ComVisible(false)]
+        public enum CodMotivo
+        {
+            ErroEmissao = 1,
+            ServicoNaoPrestado = 2,
+            Outro = 9
+        }
+
+        [System.Runtime.InteropServices.ComVisible(false)]
+        public enum TPAmb
+        {
+            Producao = 1,
+            Homologacao = 2
+        }
     }
 }
