@@ -16,7 +16,7 @@ gerar_certificados() {
   cd "$certs"
   if [ ! -f ca.crt ]; then
     openssl req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 3650 \
-      -subj "/O=NFS-e stand-in/CN=NFS-e stand-in local CA" 2>/dev/null
+      -subj "/O=NFS-e stand-in/CN=NFS-e stand-in local CA $(date +%s%N)" 2>/dev/null
     rm -f server.crt a1-teste.pfx
   fi
   if [ ! -f server.crt ]; then
@@ -33,6 +33,8 @@ gerar_certificados() {
     openssl pkcs12 -export -in a1-teste.crt -inkey a1-teste.key -out a1-teste.pfx -passout pass:teste123 \
       -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1
   fi
+  # Mono's store names a trusted root by its subject's hash: the subject above is unique per CA so that
+  # a CA made by another checkout on this machine does not shadow this one.
   cert-sync --user ca.crt >/dev/null
 }
 
