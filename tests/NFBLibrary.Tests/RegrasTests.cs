@@ -44,13 +44,13 @@ namespace NFBLibrary.Tests
             INFBDLL nfb = new NFBDLL();
             string chave = new string('1', 50);
             // A certificate name that no store holds: reading it would fail otherwise than with -5.
-            foreach (var (codigo, motivo) in new[] { (3, ""), (9, "curto demais") })
+            foreach (var (codigo, motivo, regra) in new[] { (3, "", "código do motivo"), (9, "curto demais", "ao menos 15") })
             {
                 bool ret = nfb.CancelarEv("CN=Certificado inexistente", chave, 2, "1.0", "", "11222333000181", "1.00", motivo, codigo,
                     Path.GetTempPath(), out string msgDados, out string msgResultado, out int cStat, out string retornoXMLWS, "", "", "");
                 Assert.False(ret);
                 Assert.Equal(-5, cStat);
-                Assert.StartsWith("Erro:", msgResultado);
+                Assert.Contains(regra, msgResultado);
             }
         }
 
