@@ -80,6 +80,11 @@ def envolver(raiz, info, id_, campos, assinado):
             % (raiz, NS, info, id_, corpo, assinado, info, raiz))
 
 
+def sefin(amb, **campos):
+    """A SEFIN answer: the environment, version and processing time, then the given fields."""
+    return dict(tipoAmbiente=amb, versaoAplicativo=VERSAO, dataHoraProcessamento=agora(), **campos)
+
+
 def distribuir(st, chave, tipo, xml, evento=None):
     st["docs"].append({"NSU": len(st["docs"]) + 1, "ChaveAcesso": chave, "TipoDocumento": tipo,
                        "TipoEvento": evento, "ArquivoXml": gz64(xml), "DataHoraGeracao": agora()})
@@ -111,8 +116,7 @@ def emitir(amb, corpo):
         if not erros and id_dps in st["dps_ids"]:
             erros.append(("E0014", "DPS ja utilizada para emitir uma NFS-e: " + id_dps))
         if erros:
-            return 400, {"tipoAmbiente": amb, "versaoAplicativo": VERSAO, "dataHoraProcessamento": agora(),
-                         "idDPS": id_dps, "erros": [{"codigo": c, "descricao": d} for c, d in erros]}
+            return 400, sefin(amb, idDPS=id_dps, erros=[{"codigo": c, "descricao": d} for c, d in erros])
         st["dps_ids"].add(id_dps)
         numero = len(st["nfse"]) + 1
         dh_emi = texto(info, "dhEmi")
@@ -123,8 +127,7 @@ def emitir(amb, corpo):
                                                                ("tpEmis", 1)), dps_xml)
         st["nfse"][chave] = {"xml": nfse_xml, "dps": info, "cancelada": False, "eventos": 0}
         distribuir(st, chave, "NFSE", nfse_xml)
-    return 201, {"tipoAmbiente": amb, "versaoAplicativo": VERSAO, "dataHoraProcessamento": agora(),
-                 "idDps": id_dps, "chaveAcesso": chave, "nfseXmlGZipB64": gz64(nfse_xml)}
+    return 201, sefin(amb, idDps=id_dps, chaveAcesso=chave, nfseXmlGZipB64=gz64(nfse_xml))
 
 
 def consultar(amb, chave):
@@ -132,8 +135,7 @@ def consultar(amb, chave):
     nota = state[amb]["nfse"].get(chave)
     if nota is None:
         return 404, {"erro": {"codigo": "E2220", "descricao": "NFS-e nao encontrada: " + chave}}
-    return 200, {"tipoAmbiente": amb, "versaoAplicativo": VERSAO, "dataHoraProcessamento": agora(),
-                 "chaveAcesso": chave, "nfseXmlGZipB64": gz64(nota["xml"])}
+    return 200, sefin(amb, chaveAcesso=chave, nfseXmlGZipB64=gz64(nota["xml"]))
 
 
 def registrar_evento(amb, chave, corpo):
@@ -165,16 +167,14 @@ def registrar_evento(amb, chave, corpo):
         else:
             falha = None
         if falha:
-            return 400, {"tipoAmbiente": amb, "versaoAplicativo": VERSAO, "dataHoraProcessamento": agora(),
-                         "erros": [{"codigo": falha[0], "descricao": falha[1]}]}
+            return 400, sefin(amb, erros=[{"codigo": falha[0], "descricao": falha[1]}])
         nota["cancelada"] = True
         nota["eventos"] += 1
         evento_xml = envolver("evento", "infEvento", "EVT%s101101%03d" % (chave, nota["eventos"]),
                               (("verAplic", VERSAO), ("ambGer", 2), ("nSeqEvento", nota["eventos"]),
                                ("dhProc", agora()), ("nDFe", len(st["docs"]) + 1)), pedido_xml)
         distribuir(st, chave, "EVENTO", evento_xml, "CANCELAMENTO")
-    return 201, {"tipoAmbiente": amb, "versaoAplicativo": VERSAO, "dataHoraProcessamento": agora(),
-                 "eventoXmlGZipB64": gz64(evento_xml)}
+    return 201, sefin(amb, eventoXmlGZipB64=gz64(evento_xml))
 
 
 def pdf_texto(linhas):
