@@ -151,6 +151,7 @@ namespace NFBLibrary.Eventos
                 //descompactar o base 64 em GZip para obter o XML
                 DecompactaGZip64Bits decompactaGZip64Bits = new DecompactaGZip64Bits();
 
+                bool salvouXML = true;
                 if (!string.IsNullOrEmpty(retorno.eventoXmlGZipB64))
                 {
                     string XMLEvento = decompactaGZip64Bits.DecompactarGZip64Bits(retorno.eventoXmlGZipB64);
@@ -159,9 +160,8 @@ namespace NFBLibrary.Eventos
                         dirGravaXML = dirGravaXML + "\\";
                     }
 
-                    // The file is always named "-Can.xml" whatever the event code, and its success
-                    // value is ignored apart from msgResultado.
-                    ManipulaArquivo.gravarArquivo(out msgResultado, XMLEvento, dirGravaXML + chaveNFSe + "-Can.xml");
+                    // The file is always named "-Can.xml" whatever the event code.
+                    salvouXML = ManipulaArquivo.gravarArquivo(out msgResultado, XMLEvento, dirGravaXML + chaveNFSe + "-Can.xml");
                 }
 
                 XmlSerializer ser = new XmlSerializer(typeof(ResultadoReq));
@@ -169,6 +169,13 @@ namespace NFBLibrary.Eventos
                 {
                     ser.Serialize(sw, retorno);
                     retornoXMLWS = sw.ToString();
+                }
+
+                // A failed save keeps its message in msgResultado.
+                if (!salvouXML)
+                {
+                    cStat = (int)CodigoErrosSucesso.ErroSalvandoArquivo;
+                    return false;
                 }
 
                 // This reports success whenever the reply parsed; event acceptance must be read

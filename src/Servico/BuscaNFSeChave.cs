@@ -21,19 +21,18 @@ namespace NFBLibrary.Servico
             certificado = certificado.Trim();
             proxy = proxy.Trim();
 
-            // Takes 14 characters from index 9 of the key as the CNPJ for the licence check. This
-            // runs before the key length is validated, so a key shorter than 23 characters throws
-            // here.
-            string numeroCnpj = chNFSe.Substring(9, 14);
-            if (!ValidaLicenca.ValidarLicenca(tpAmb, out msgResultado, out cStat, numeroCnpj))
-            {
-                return false;
-            }
-
             // The validator returns true on error, so true means the request is aborted.
             if (ValidarBuscarNFSeChave(tpAmb, chNFSe, out msgResultado))
             {
                 cStat = -5;
+                return false;
+            }
+
+            // Takes 14 characters from index 9 of the validated key as the CNPJ for the licence
+            // check.
+            string numeroCnpj = chNFSe.Substring(9, 14);
+            if (!ValidaLicenca.ValidarLicenca(tpAmb, out msgResultado, out cStat, numeroCnpj))
+            {
                 return false;
             }
 

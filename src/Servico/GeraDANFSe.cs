@@ -10,8 +10,8 @@ namespace NFBLibrary.Servico
     {
         /// <summary>
         /// Downloads the DANFSe PDF for an access key and saves it as "&lt;key&gt;-nfb.pdf" in
-        /// dirGravaPDF. On a 2xx status it returns true and cStat 0 even when saving fails, so
-        /// salvouPDF is the only sign that the file was written.
+        /// dirGravaPDF. On a 2xx status it returns true and cStat 0; when saving fails it returns
+        /// false with cStat -2 and the save error.
         /// </summary>
         internal bool GerarDANFSe(string chNFSe, int tpAmb, string dirGravaPDF, string certificado, out string msgResultado, out int cStat, out bool salvouPDF, string proxy, string usuarioProxy, string senhaProxy)
         {
@@ -24,17 +24,16 @@ namespace NFBLibrary.Servico
             dirGravaPDF = dirGravaPDF.Trim();
             proxy = proxy.Trim();
 
-            // The CNPJ is taken from the key before the key length is validated, as in
-            // BuscarNFSeChave.
-            string numeroCnpj = chNFSe.Substring(9, 14);
-            if (!ValidaLicenca.ValidarLicenca(tpAmb, out msgResultado, out cStat, numeroCnpj))
-            {
-                return false;
-            }
-
+            // The key is validated before the CNPJ is taken from it, as in BuscarNFSeChave.
             if (ValidarGerarDANFSe(tpAmb, dirGravaPDF, chNFSe, out msgResultado))
             {
                 cStat = -5;
+                return false;
+            }
+
+            string numeroCnpj = chNFSe.Substring(9, 14);
+            if (!ValidaLicenca.ValidarLicenca(tpAmb, out msgResultado, out cStat, numeroCnpj))
+            {
                 return false;
             }
 
@@ -76,9 +75,9 @@ namespace NFBLibrary.Servico
                             cStat = -2;
                             msgResultado = Error.Message;
                             salvouPDF = false;
+                            return false;
                         }
 
-                        // This overwrites the -2 code and the message set by the save catch above.
                         cStat = 0;
                         msgResultado = "Web service consultado com sucesso.";
                         return true;
@@ -110,9 +109,8 @@ namespace NFBLibrary.Servico
                 msgResultado = "Erro: é obrigatório informar o caminho do arquivo de resposta.";
                 return true;
             }
-            // Only the parent of the given path has to exist. For example, "C:\\pdfs" passes when
-            // C:\\ exists, even if C:\\pdfs does not.
-            if (!Directory.Exists(Path.GetDirectoryName(pathGravaXML)))
+            // The folder itself has to exist.
+            if (!Directory.Exists(pathGravaXML))
             {
                 msgResultado = "Erro: o caminho, " + pathGravaXML + ", informado é inválido. Verifique o caminho informado!";
                 return true;

@@ -200,9 +200,8 @@ namespace NFBLibrary.Servico
                 return true;
             }
 
-            // This checks the parent of pathGravaXML, so the folder named by the path itself does
-            // not have to exist.
-            if (!Directory.Exists(Path.GetDirectoryName(pathGravaXML)))
+            // The folder where the NFS-e is saved has to exist.
+            if (!Directory.Exists(pathGravaXML))
             {
                 msgResultado = "Erro: o caminho, " + pathGravaXML + ", informado é inválido. Verifique o caminho informado!";
                 return true;

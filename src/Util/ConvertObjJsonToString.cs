@@ -33,7 +33,8 @@ namespace NFBLibrary.Util
                 return jObj.ToString(Newtonsoft.Json.Formatting.None);
             }
 
-            return "";
+            // An array, number or boolean is read whole and kept as its JSON text.
+            return JToken.Load(reader).ToString(Newtonsoft.Json.Formatting.None);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

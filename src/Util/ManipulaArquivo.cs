@@ -22,10 +22,12 @@ namespace NFBLibrary.Util
                 {
                     // CreateText writes UTF-8 without a byte order mark and truncates an existing
                     // file.
-                    StreamWriter sw = File.CreateText(path);
-                    sw.Write(texto);
-                    sw.Flush();
-                    sw.Close();
+                    using (StreamWriter sw = File.CreateText(path))
+                    {
+                        sw.Write(texto);
+                        sw.Flush();
+                        sw.Close();
+                    }
                 }
                 catch (System.UnauthorizedAccessException UnauthorizedAccessException)
                 {
@@ -57,6 +59,12 @@ namespace NFBLibrary.Util
                 catch (System.NotSupportedException NotSupportedException)
                 {
                     msgRetorno = NotSupportedException.Message;
+                    return false;
+                }
+                catch (System.IO.IOException IOException)
+                {
+                    // A locked file or a full disk.
+                    msgRetorno = IOException.Message;
                     return false;
                 }
             }

@@ -30,9 +30,8 @@ namespace NFBLibrary.Util
             {
                 pai = node.ParentNode.Name;
                 tag = node.Name.ToString();
-                // LastChild is null for an empty element such as <tag/>, and reading InnerText
-                // then throws.
-                conteudo = node.LastChild.InnerText;
+                // LastChild is null for an empty element such as <tag/>, whose content is "".
+                conteudo = node.LastChild?.InnerText ?? "";
                 if (nomeTag == tag && nomePaiTag == pai)
                 {
                     return conteudo;
@@ -92,7 +91,7 @@ namespace NFBLibrary.Util
 
         /// <summary>
         /// Returns the text of the last child of the first tagInicioXml element, or "" when the tag
-        /// is absent.
+        /// is absent or empty.
         /// </summary>
         internal static string RemoveEnvelope(string XML, string tagInicioXml)
         {
@@ -102,7 +101,7 @@ namespace NFBLibrary.Util
             XmlNodeList Lista = doc.GetElementsByTagName(tagInicioXml);
             string ret = "";
             if (Lista.Count > 0) {
-                ret = Lista.Item(0).LastChild.InnerText;
+                ret = Lista.Item(0).LastChild?.InnerText ?? "";
             }            
             return ret;
         }

@@ -89,14 +89,25 @@ namespace NFBLibrary.Tests
             string xml = "<DPS><infDPS><toma><CNPJ>11444777000161</CNPJ></toma><prest><CNPJ>11222333000181</CNPJ></prest></infDPS></DPS>";
             Assert.Equal("11222333000181", ManipulaXML.BuscaConteudoTag(xml, "CNPJ", "prest"));
             Assert.Equal("", ManipulaXML.BuscaConteudoTag(xml, "CPF", "prest"));
+            Assert.Equal("11222333000181", ManipulaXML.BuscaConteudoTag(xml.Replace("<CNPJ>11444777000161</CNPJ>", "<CNPJ/>"), "CNPJ", "prest"));
         }
 
         [Fact]
-        public void Mensagem_de_erro_em_JSON_vira_texto_seja_string_nulo_ou_objeto()
+        public void Mensagem_de_erro_em_JSON_vira_texto_seja_string_nulo_objeto_lista_ou_numero()
         {
             var ret = JsonConvert.DeserializeObject<ResultadoReq>(
-                "{\"erros\":[{\"mensagem\":\"texto\"},{\"mensagem\":null},{\"mensagem\":{\"campo\":1}},{\"mensagem\":{}}]}");
-            Assert.Equal(new[] { "texto", "", "{\"campo\":1}", "" }, ret.erros.ConvertAll(e => e.mensagem).ToArray());
+                "{\"erros\":[{\"mensagem\":\"texto\"},{\"mensagem\":null},{\"mensagem\":{\"campo\":1}},{\"mensagem\":{}}," +
+                "{\"mensagem\":[\"a\",\"b\"],\"codigo\":\"E1\"},{\"mensagem\":12},{\"mensagem\":true}]}");
+            Assert.Equal(new[] { "texto", "", "{\"campo\":1}", "", "[\"a\",\"b\"]", "12", "true" }, ret.erros.ConvertAll(e => e.mensagem).ToArray());
+            Assert.Equal("E1", ret.erros[4].codigo);
+        }
+
+        [Fact]
+        public void Gravar_arquivo_em_disco_cheio_devolve_false_com_a_mensagem()
+        {
+            // /dev/full answers every write with "no space left on device".
+            Assert.False(ManipulaArquivo.gravarArquivo(out string msg, "<NFSe/>", "/dev/full"));
+            Assert.NotEqual("", msg);
         }
     }
 }

@@ -89,6 +89,9 @@ namespace NFBLibrary.Tests
             Assert.Equal(404, cStat);
             Assert.StartsWith("Erro: E2220", msg);
             Assert.Equal("", xml);
+
+            Assert.False(nfb.BuscarNFSeChave(2, Certificado, "3550308", out xml, out msg, out cStat, Proxy, "", ""));
+            Assert.Equal(-5, cStat);
         }
 
         [Fact]
@@ -101,6 +104,10 @@ namespace NFBLibrary.Tests
             string pdf = File.ReadAllText(Path.Combine(pasta, chave + "-nfb.pdf"));
             Assert.StartsWith("%PDF-", pdf);
             Assert.Contains(chave, pdf);
+
+            Assert.False(nfb.GerarDANFSe("3550308", 2, pasta, Certificado, out msg, out cStat, out salvou, Proxy, "", ""));
+            Assert.Equal(-5, cStat);
+            Assert.Contains("chave", msg);
         }
 
         [Fact]
