@@ -4,6 +4,7 @@ using NFBLibrary.Util;
 using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Serialization;
+using static NFBLibrary.Util.CodigosErrosSucesso;
 
 namespace NFBLibrary.Servico
 {
@@ -30,7 +31,7 @@ namespace NFBLibrary.Servico
 
             if (ValidarBuscarADN_NSU(tpAmb, CNPJ, out msgResultado))
             {
-                cStat = -5;
+                cStat = CodigoRetAPI.ParamInvalido;
                 return false;
             }
 
@@ -46,13 +47,13 @@ namespace NFBLibrary.Servico
             try
             {
                 string wsURL = string.Empty;
-                if (tpAmb == 1)
+                if (tpAmb == (int)TPAmb.Producao)
                 {
                     // The production path uses "Dfe" and the test path "DFe". The URLs are kept
                     // exactly as written.
                     wsURL = "https://adn.nfse.gov.br/contribuintes/Dfe/" + NSU.ToString();
                 }
-                else if (tpAmb == 2)
+                else if (tpAmb == (int)TPAmb.Homologacao)
                 {
                     wsURL = "https://adn.producaorestrita.nfse.gov.br/contribuintes/DFe/" + NSU.ToString();
                 }
@@ -100,7 +101,7 @@ namespace NFBLibrary.Servico
             }
             catch (Exception Error)
             {
-                cStat = -9999;
+                cStat = CodigoRetAPI.ErroExceptions;
                 msgResultado = Error.Message;
             }
             return false;
@@ -109,7 +110,7 @@ namespace NFBLibrary.Servico
         private bool ValidarBuscarADN_NSU(int tpAmb, string CNPJ, out string msgResultado)
         {
             msgResultado = string.Empty;
-            if (!(tpAmb == 1 || tpAmb == 2))
+            if (!(tpAmb == (int)TPAmb.Producao || tpAmb == (int)TPAmb.Homologacao))
             {
                 msgResultado = "Erro: ao obter o tipo do ambiente: (" + tpAmb.ToString() + ")!";
                 return true;

@@ -2,6 +2,7 @@ using Garlerex.Util;
 using NFBLibrary.Requisicao;
 using System;
 using System.Security.Cryptography.X509Certificates;
+using static NFBLibrary.Util.CodigosErrosSucesso;
 
 namespace NFBLibrary.Servico
 {
@@ -24,7 +25,7 @@ namespace NFBLibrary.Servico
             // The validator returns true on error, so true means the request is aborted.
             if (ValidarBuscarNFSeChave(tpAmb, chNFSe, out msgResultado))
             {
-                cStat = -5;
+                cStat = CodigoRetAPI.ParamInvalido;
                 return false;
             }
 
@@ -43,11 +44,11 @@ namespace NFBLibrary.Servico
             try
             {
                 string wsURL = string.Empty;
-                if (tpAmb == 1)
+                if (tpAmb == (int)TPAmb.Producao)
                 {
                     wsURL = "https://sefin.nfse.gov.br/SefinNacional/nfse/" + chNFSe;
                 }
-                else if (tpAmb == 2)
+                else if (tpAmb == (int)TPAmb.Homologacao)
                 {
                     wsURL = "https://sefin.producaorestrita.nfse.gov.br/SefinNacional/nfse/" + chNFSe;
                 }
@@ -85,7 +86,7 @@ namespace NFBLibrary.Servico
             }
             catch (Exception Error)
             {
-                cStat = -9999;
+                cStat = CodigoRetAPI.ErroExceptions;
                 msgResultado = Error.Message;
             }
             return false;
@@ -94,7 +95,7 @@ namespace NFBLibrary.Servico
         private bool ValidarBuscarNFSeChave(int tpAmb, string chNFSe, out string msgResultado)
         {
             msgResultado = string.Empty;
-            if (!(tpAmb == 1 || tpAmb == 2))
+            if (!(tpAmb == (int)TPAmb.Producao || tpAmb == (int)TPAmb.Homologacao))
             {
                 msgResultado = "Erro: ao obter o tipo do ambiente: (" + tpAmb.ToString() + ")!";
                 return true;

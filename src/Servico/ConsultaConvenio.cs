@@ -3,6 +3,7 @@ using NFBLibrary.Requisicao;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Security.Cryptography.X509Certificates;
+using static NFBLibrary.Util.CodigosErrosSucesso;
 
 namespace NFBLibrary.Servico
 {
@@ -27,7 +28,7 @@ namespace NFBLibrary.Servico
             // This validator returns true on error.
             if (ValidarBuscarConsultaConvenio(tpAmb, codMun, out msgResultado))
             {
-                cStat = -5;
+                cStat = CodigoRetAPI.ParamInvalido;
                 return false;
             }
 
@@ -38,11 +39,11 @@ namespace NFBLibrary.Servico
             try
             {
                 string wsURL = string.Empty;
-                if (tpAmb == 1)
+                if (tpAmb == (int)TPAmb.Producao)
                 {
                     wsURL = "https://adn.nfse.gov.br/parametrizacao/" + codMun.ToString() + "/convenio/";
                 }
-                else if (tpAmb == 2)
+                else if (tpAmb == (int)TPAmb.Homologacao)
                 {
                     wsURL = "https://adn.producaorestrita.nfse.gov.br/parametrizacao/" + codMun.ToString() + "/convenio/";
                 }
@@ -88,7 +89,7 @@ namespace NFBLibrary.Servico
             }
             catch (Exception Error)
             {
-                cStat = -9999;
+                cStat = CodigoRetAPI.ErroExceptions;
                 msgResultado = Error.Message;
             }
             return false;
@@ -97,7 +98,7 @@ namespace NFBLibrary.Servico
         private bool ValidarBuscarConsultaConvenio(int tpAmb, int codMun, out string msgResultado)
         {
             msgResultado = string.Empty;
-            if (!(tpAmb == 1 || tpAmb == 2))
+            if (!(tpAmb == (int)TPAmb.Producao || tpAmb == (int)TPAmb.Homologacao))
             {
                 msgResultado = "Erro: ao obter o tipo do ambiente: (" + tpAmb.ToString() + ")!";
                 return true;

@@ -3,6 +3,7 @@ using NFBLibrary.Requisicao;
 using System;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
+using static NFBLibrary.Util.CodigosErrosSucesso;
 
 namespace NFBLibrary.Servico
 {
@@ -27,7 +28,7 @@ namespace NFBLibrary.Servico
             // The key is validated before the CNPJ is taken from it, as in BuscarNFSeChave.
             if (ValidarGerarDANFSe(tpAmb, dirGravaPDF, chNFSe, out msgResultado))
             {
-                cStat = -5;
+                cStat = CodigoRetAPI.ParamInvalido;
                 return false;
             }
 
@@ -45,11 +46,11 @@ namespace NFBLibrary.Servico
                 try
                 {
                     string wsURL = string.Empty;
-                    if (tpAmb == 1)
+                    if (tpAmb == (int)TPAmb.Producao)
                     {
                         wsURL = "https://adn.nfse.gov.br/danfse/" + chNFSe;
                     }
-                    else if (tpAmb == 2)
+                    else if (tpAmb == (int)TPAmb.Homologacao)
                     {
                         wsURL = "https://adn.producaorestrita.nfse.gov.br/danfse/" + chNFSe;
                     }
@@ -72,7 +73,7 @@ namespace NFBLibrary.Servico
                         }
                         catch (Exception Error)
                         {
-                            cStat = -2;
+                            cStat = (int)CodigoErrosSucesso.ErroSalvandoArquivo;
                             msgResultado = Error.Message;
                             salvouPDF = false;
                             return false;
@@ -95,7 +96,7 @@ namespace NFBLibrary.Servico
                 }
                 catch (Exception Error)
                 {
-                    cStat = -9999;
+                    cStat = CodigoRetAPI.ErroExceptions;
                     msgResultado = Error.Message;
                 }
                 return false;            
@@ -116,7 +117,7 @@ namespace NFBLibrary.Servico
                 return true;
             }
 
-            if (!(tpAmb == 1 || tpAmb == 2))
+            if (!(tpAmb == (int)TPAmb.Producao || tpAmb == (int)TPAmb.Homologacao))
             {
                 msgResultado = "Erro: ao obter o tipo do ambiente: (" + tpAmb.ToString() + ")!";
                 return true;

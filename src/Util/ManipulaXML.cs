@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Xml.Schema;
+using static NFBLibrary.Util.CodigosErrosSucesso;
 
 namespace NFBLibrary.Util
 {
@@ -77,13 +78,13 @@ namespace NFBLibrary.Util
                 int linha = erro.LineNumber;
                 int posicao = erro.LinePosition;
                 msgRetorno = string.Format("{0} (linha {1} posição {2}).", erro.Message, linha, posicao);
-                cStat = -4;
+                cStat = (int)CodigoErrosSucesso.ErroValidandoXML;
                 return false;
             }
             catch (Exception erro)
             {
                 msgRetorno = erro.Message;
-                cStat = -4;
+                cStat = (int)CodigoErrosSucesso.ErroValidandoXML;
                 return false;
             }
             return true;

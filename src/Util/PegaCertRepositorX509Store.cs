@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
+using static NFBLibrary.Util.CodigosErrosSucesso;
 
 namespace NFBLibrary.Util
 {
@@ -31,7 +32,7 @@ namespace NFBLibrary.Util
                 if (!File.Exists(caminhoCert))
                 {
                     msgRet = "Erro: certificado não localizado no caminho: " + caminhoCert + "!";
-                    cStat = -5;
+                    cStat = CodigoRetAPI.ParamInvalido;
                     return null;
                 }
                 // A wrong password or a damaged file throws CryptographicException here.
@@ -78,7 +79,7 @@ namespace NFBLibrary.Util
                 // Both return cStat -1 and null.
                 if (collection1.Count == 0)
                 {
-                    cStat = -1;
+                    cStat = (int)CodigoErrosSucesso.ErroBucandoCertificadoDigital;
                     msgRet = "Erro nenhum certificado digital foi selecionado.";
                     return null;
                 }
