@@ -104,7 +104,7 @@ namespace NFBLibrary.Requisicao
                         if (mediaType != null && mediaType.Contains("text/html") ||
                             content.TrimStart().StartsWith("<"))
                         {
-                            throw new HttpRequestException(CodigoRetWebService.RequisicaoProcessadaPeloWS.ToString() + " - " + content.ToString());
+                            throw new HttpRequestException(CodigoRetWebService.RequisicaoProcessadaPeloWS.ToString() + " - " + content);
                         }
 
                         return JsonConvert.DeserializeObject<T>(content);
@@ -118,7 +118,7 @@ namespace NFBLibrary.Requisicao
                         if (mediaType != null && mediaType.Contains("text/html") ||
                             content.TrimStart().StartsWith("<"))
                         {
-                            throw new HttpRequestException(CodigoRetWebService.RequisicaoProcessadaPeloWS.ToString() + " - " + content.ToString());
+                            throw new HttpRequestException(CodigoRetWebService.RequisicaoProcessadaPeloWS.ToString() + " - " + content);
                         }
 
                         return JsonConvert.DeserializeObject<T>(content);
@@ -132,7 +132,7 @@ namespace NFBLibrary.Requisicao
                         if (mediaType != null && mediaType.Contains("text/html") ||
                             content.TrimStart().StartsWith("<"))
                         {
-                            throw new HttpRequestException(CodigoRetWebService.RequisicaoProcessadaPeloWS.ToString() + " - " + content.ToString());
+                            throw new HttpRequestException(CodigoRetWebService.RequisicaoProcessadaPeloWS.ToString() + " - " + content);
                         }
 
                         return JsonConvert.DeserializeObject<T>(content);

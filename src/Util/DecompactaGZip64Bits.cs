@@ -16,9 +16,7 @@ namespace NFBLibrary.Util
             using (MemoryStream outputStream = new MemoryStream())
             {
                 decompressionStream.CopyTo(outputStream);
-                var saida = outputStream.ToArray();
-                string result = Encoding.UTF8.GetString(saida);
-                return result;
+                return Encoding.UTF8.GetString(outputStream.ToArray());
             }
         }
     }

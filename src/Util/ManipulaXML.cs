@@ -30,7 +30,7 @@ namespace NFBLibrary.Util
             foreach (XmlNode node in Lista)
             {
                 pai = node.ParentNode.Name;
-                tag = node.Name.ToString();
+                tag = node.Name;
                 // LastChild is null for an empty element such as <tag/>, whose content is "".
                 conteudo = node.LastChild?.InnerText ?? "";
                 if (nomeTag == tag && nomePaiTag == pai)

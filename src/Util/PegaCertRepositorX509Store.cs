@@ -28,7 +28,7 @@ namespace NFBLibrary.Util
                 // IndexOf is -1 and Substring throws.
                 int posInicioSenha = certificaNome.IndexOf("|");
                 string caminhoCert = certificaNome.Substring(0, posInicioSenha).Trim();
-                string senhaCert = certificaNome.Substring(posInicioSenha + 1).ToString();
+                string senhaCert = certificaNome.Substring(posInicioSenha + 1);
                 if (!File.Exists(caminhoCert))
                 {
                     msgRet = "Erro: certificado não localizado no caminho: " + caminhoCert + "!";
@@ -85,8 +85,7 @@ namespace NFBLibrary.Util
                 }
                 cStat = 0;
                 msgRet = "Certificado digital foi selecionado.";
-                X509Certificate2 x509Cert2 = collection1[0];
-                return x509Cert2;
+                return collection1[0];
             }
         }
     }

@@ -98,7 +98,7 @@ namespace NFBLibrary.Util
                 digitos[i] = int.Parse(temp[i].ToString());
             }
 
-            int soma = 0; ;
+            int soma = 0;
             // primeiro algoritmo
             for (int i = 0; i < 9; i++)
             {
