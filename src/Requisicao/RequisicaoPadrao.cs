@@ -20,7 +20,7 @@ namespace NFBLibrary.Requisicao
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <param name="endPoint"></param>
-        /// <param name="xml"></param>
+        /// <param name="json"></param>
         /// <param name="verbo"></param>
         /// <param name="proxy"></param>
         /// <param name="usuarioProxy"></param>
@@ -31,7 +31,7 @@ namespace NFBLibrary.Requisicao
         /// <returns></returns>
         /// <exception cref="HttpRequestException"></exception>
         /// <exception cref="Exception"></exception>
-        internal T RequisitarWebServerSinc<T>(string endPoint, string xml, verbo verbo, string proxy, 
+        internal T RequisitarWebServerSinc<T>(string endPoint, string json, verbo verbo, string proxy, 
             string usuarioProxy, string senhaProxy, X509Certificate2 cert, out int cStat, out string mensagem)
         {
             try
@@ -75,7 +75,7 @@ namespace NFBLibrary.Requisicao
                     // Caso o método seja POST ou PUT, define o conteúdo
                     if (verbo == RequisicaoPadrao.verbo.Post || verbo == RequisicaoPadrao.verbo.Put)
                     {
-                        request.Content = new StringContent(xml, Encoding.UTF8, "application/json");
+                        request.Content = new StringContent(json, Encoding.UTF8, "application/json");
                     }
 
                     // Enviar a requisição

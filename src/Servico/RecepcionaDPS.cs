@@ -136,8 +136,8 @@ namespace NFBLibrary.Servico
 
                 RequisicaoPadrao requisicaoPadrao = new RequisicaoPadrao();
                 // A non-HTML response is parsed as JSON whatever the HTTP status, so an error
-                // reply still reaches the code below; its cStat and message are overwritten at
-                // 135.
+                // reply still reaches the code below, where its cStat and message are overwritten
+                // once the reply is serialised.
                 ResultadoReq retorno = requisicaoPadrao.RequisitarWebServerSinc<ResultadoReq>(endPoint, jsonString, RequisicaoPadrao.verbo.Post, proxy, usuarioProxy, senhaProxy, x509Cert2 , out cStat, out msgResultado);
 
                 //descompactar o base 64 em GZip para obter o XML

@@ -61,23 +61,23 @@ namespace NFBLibrary.Util
                 X509Certificate2Collection collection = certCol.Find
                     (X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, true);
 
-                X509Certificate2Collection collection1 = null;
+                X509Certificate2Collection certSelecionados = null;
                 if (!string.IsNullOrEmpty(certificaNome))
                 {
                     // The distinguished name must match exactly, and only among certificates that
                     // are time-valid and allow digital signature.
-                    collection1 = collection.Find(X509FindType.FindBySubjectDistinguishedName, certificaNome, true);
+                    certSelecionados = collection.Find(X509FindType.FindBySubjectDistinguishedName, certificaNome, true);
                 }
                 else
                 {
-                    collection1 =
+                    certSelecionados =
                         X509Certificate2UI.SelectFromCollection(collection, "Certificado(s) Digital(is) diponível(is)",
                             "Selecione o Certificado Digital para uso no aplicatiovo",
                             X509SelectionFlag.SingleSelection);
                 }
                 // Zero results means either no match was found or the user cancelled the dialog.
                 // Both return cStat -1 and null.
-                if (collection1.Count == 0)
+                if (certSelecionados.Count == 0)
                 {
                     cStat = (int)CodigoErrosSucesso.ErroBucandoCertificadoDigital;
                     msgRet = "Erro nenhum certificado digital foi selecionado.";
@@ -85,7 +85,7 @@ namespace NFBLibrary.Util
                 }
                 cStat = 0;
                 msgRet = "Certificado digital foi selecionado.";
-                return collection1[0];
+                return certSelecionados[0];
             }
         }
     }
