@@ -25,8 +25,6 @@ namespace NFBLibrary.Util
                     using (StreamWriter sw = File.CreateText(path))
                     {
                         sw.Write(texto);
-                        sw.Flush();
-                        sw.Close();
                     }
                 }
                 catch (System.UnauthorizedAccessException UnauthorizedAccessException)
